@@ -1,11 +1,14 @@
 using System;
+using System.Security.Cryptography;
 using System.Windows.Forms;
 
 namespace HelpAgentUninstall
 {
     class Program
     {
-        private const string UNINSTALL_PASSWORD = "help@pc";
+        // Only a salted PBKDF2 hash (HMAC-SHA1, 10000 rounds) of the password is kept, not the password.
+        private const string UNINSTALL_PASSWORD_HASH = "gJLRWuOPseL69ODqCJtVe27/syA=";
+        private const string UNINSTALL_PASSWORD_SALT = "6rJYiiKXBCUOYwxlQMfqFw==";
 
         [STAThread]
         static int Main(string[] args)
@@ -43,7 +46,9 @@ namespace HelpAgentUninstall
                     return 1;
                 }
 
-                if (password == UNINSTALL_PASSWORD)
+                byte[] salt = Convert.FromBase64String(UNINSTALL_PASSWORD_SALT);
+                if (Convert.ToBase64String(new Rfc2898DeriveBytes(password, salt, 10000).GetBytes(20)) ==
+                    UNINSTALL_PASSWORD_HASH)
                 {
                     return 0;
                 }
@@ -102,10 +107,13 @@ namespace HelpAgentUninstall
 
             // Modal, so this blocks until OK, Cancel or close is chosen.
             DialogResult result = dialog.ShowDialog();
+            string password = txtPassword.Text;
+            // Disposing the form disposes its controls too, so no window handle is left per try.
+            dialog.Dispose();
 
             if (result == DialogResult.OK)
             {
-                return txtPassword.Text;
+                return password;
             }
 
             return null;

@@ -76,5 +76,10 @@ start /validate
 answer "$DIALOG" "" Escape
 finish "gate: Escape: exit 1 at once, no Erro box" 1 $?
 
+# The executable must not hold the password as plain text (.NET keeps string constants in UTF-16).
+python3 -c "import sys; sys.exit('help@pc'.encode('utf-16-le') in open('bin/HelpAgentUninstall.exe', 'rb').read())" &
+pid=$!
+finish "gate: the password is not in the executable as plain text" 0 0
+
 echo "$passed passed, $failed failed"
 [ "$failed" = 0 ]
